@@ -294,9 +294,9 @@ namespace Valtatia.PCSPrinterInterface
                     string strData3 = sr.ReadToEnd();
 
                     string[] strDataArray = strData3.Split('|');
-                    // The indices are read straight through up to index 31, so a record with at
-                    // least 6 fields but fewer than 32 fails on the first missing field.
-                    if (strDataArray.Length >= 6)
+                    // The indices are read straight through up to index 31, so a record is taken
+                    // only when it has all 32 fields.
+                    if (strDataArray.Length >= 32)
                     {
                         int i = 0;
                         m_strLeftProductCode                = clsMethods.RemoveDoubleQuotes(strDataArray[i]).Trim(); i++;
@@ -1205,18 +1205,13 @@ namespace Valtatia.PCSPrinterInterface
 
         /// <summary>
         /// Serial input arrives here. Keypad markers act as key presses, and any other text is
-        /// taken as a badge RFID. While the unit is waiting to print, all input is ignored,
-        /// including the keypad markers.
+        /// taken as a badge RFID. While the unit is waiting to print, badge scans are ignored,
+        /// but the keypad markers still act.
         /// </summary>
         private static void m_MonitorCOM_DataReceived(string strData)
         {
             if (strData.Length>0)
             {
-                if (m_blnWaitForPrintingLabel)
-                {
-                    return;
-                }
-
                 // Line breaks and all other control characters are removed, so the stored RFID can
                 // be compared with the operator list text.
                 string strAlvitec = strData.ToString().Replace("\n", "").Replace("\r", "");
@@ -1231,6 +1226,11 @@ namespace Valtatia.PCSPrinterInterface
                 if (strAlvitec.Contains(RIGHT_KEYPAD))
                 {
                     RightKeyPressed();
+                    return;
+                }
+
+                if (m_blnWaitForPrintingLabel)
+                {
                     return;
                 }
 
@@ -1400,6 +1400,7 @@ namespace Valtatia.PCSPrinterInterface
                             m_txtOperatorLine.Data = OPERATOR_UNKNOWN;
                             m_txtOtherLine1.Data = DATE_TIME_NOT_DETECTED;
                             m_txtOtherLine2.Data = PRESS_MIDDLE_BUTTON1;
+                            m_blnWaitForPrintingLabel = false;
                         }
                         else
                         {
