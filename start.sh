@@ -7,14 +7,15 @@ cd "$(dirname "$0")"
 APP=/home/user/apps/Valtatia/PCSPrinterInterface
 READER=${READER:-/tmp/badge-reader}
 EXE=src/bin/Debug/net48/PCSPrinterInterface.exe
-[ -f "$EXE" ] || dotnet build -nologo -v q PCSPrinterInterface.slnx >&2 || exit 1
+TIME_SERVER=stubs/TimeServer/bin/Debug/net48/TimeServer.exe
+[ -f "$EXE" ] && [ -f "$TIME_SERVER" ] || dotnet build -nologo -v q PCSPrinterInterface.slnx >&2 || exit 1
 mkdir -p "$APP"
 [ -f "$APP/AppSettings.xml" ] || cp src/AppSettings.xml "$APP/"
 [ -f "$APP/Aus_Growth_Logo.bmp" ] || cp src/Aus_Growth_Logo.bmp "$APP/"
 PIDS=""
 trap 'kill $PIDS 2>/dev/null' EXIT
 if [ -z "$NO_TIME_SERVER" ]; then
-    mono stubs/TimeServer/bin/Debug/net48/TimeServer.exe & PIDS="$PIDS $!"
+    mono "$TIME_SERVER" & PIDS="$PIDS $!"
 fi
 rm -f "$READER" "$READER.port"
 socat pty,raw,echo=0,link="$READER" pty,raw,echo=0,link="$READER.port" & PIDS="$PIDS $!"
