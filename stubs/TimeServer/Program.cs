@@ -9,17 +9,14 @@ namespace TimeServer
     class Program
     {
         /// <summary>
-        /// Binds 127.0.0.2:9999 unless an address and a port are given. SO_REUSEADDR lets it share
-        /// the port with the program's own socket on the same machine.
+        /// Binds 127.0.0.2:9999, the address that the shipped AppSettings.xml names. SO_REUSEADDR
+        /// lets it share the port with the program's own socket on the same machine.
         /// </summary>
         static void Main(string[] args)
         {
-            string strAddress = args.Length > 0 ? args[0] : "127.0.0.2";
-            int intPort = args.Length > 1 ? int.Parse(args[1]) : 9999;
-
             UdpClient udpServer = new UdpClient();
             udpServer.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            udpServer.Client.Bind(new IPEndPoint(IPAddress.Parse(strAddress), intPort));
+            udpServer.Client.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 9999));
             while (true)
             {
                 IPEndPoint ipRemote = new IPEndPoint(IPAddress.Any, 0);

@@ -169,11 +169,8 @@ namespace Valtatia.PCSPrinterInterface.Tests
 
         public void Dispose()
         {
-            if (!m_process.HasExited)
-            {
-                Process.Start("kill", "-TERM -- -" + m_process.Id).WaitForExit();
-                m_process.WaitForExit(5000);
-            }
+            Process.Start("kill", "-TERM -- -" + m_process.Id).WaitForExit();
+            m_process.WaitForExit(5000);
         }
 
         private static string FindRoot()
