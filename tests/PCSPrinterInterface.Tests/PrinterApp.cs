@@ -72,19 +72,6 @@ namespace Valtatia.PCSPrinterInterface.Tests
         }
 
         /// <summary>
-        /// The display as it stands now.
-        /// </summary>
-        public string Screen
-        {
-            get
-            {
-                string strOutput = Output;
-                int intAt = strOutput.LastIndexOf("+-- display\n", StringComparison.Ordinal);
-                return strOutput.Substring(intAt, strOutput.IndexOf("+--\n", intAt + 4, StringComparison.Ordinal) - intAt);
-            }
-        }
-
-        /// <summary>
         /// The next label printed after the last text waited for, one line an object.
         /// </summary>
         public string Label()
