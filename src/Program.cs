@@ -1129,7 +1129,8 @@ namespace Valtatia.PCSPrinterInterface
 
         /// <summary>
         /// The configuration is created before the layout so that the clock can be set during the
-        /// first load. An error during startup is ignored, and the process exits with code 0.
+        /// first load. An error during startup is written to the console, and the process exits
+        /// with code 1.
         /// </summary>
         static int Main(string[] args)
         {
@@ -1140,8 +1141,10 @@ namespace Valtatia.PCSPrinterInterface
                 m_printerConfig = new Configuration();
                 IniLayouts();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.WriteLine(ex.Message);
+                return 1;
             }
             return 0;
 
@@ -1200,6 +1203,7 @@ namespace Valtatia.PCSPrinterInterface
             {
                 string strErrorMessage = exp.Message;
                 string str = "";
+                m_txtOtherLine1.Data = strErrorMessage;
             }
         }
 

@@ -37,6 +37,10 @@ namespace Valtatia.PCSPrinterInterface.Classes
         /// </summary>
         private byte[] m_abytDataBuffer = new byte[1024];
         private StringBuilder m_sbData = new StringBuilder();
+        /// <summary>
+        /// True from BeginRead until OnRead has handled that read.
+        /// </summary>
+        private volatile bool m_blnReadPending = false;
 
         #endregion
 
@@ -53,6 +57,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
                     OpenUsbDevice(strDeviceName);
                     // If OpenUsbDevice failed, m_fsStream is null, this throws, and the catch
                     // leaves the monitor idle until Watchdog runs.
+                    m_blnReadPending = true;
                     m_fsStream.BeginRead(m_abytDataBuffer, 0, m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
                 }
             }
@@ -95,14 +100,16 @@ namespace Valtatia.PCSPrinterInterface.Classes
                         OpenUsbDevice(strDeviceName);
                         if (m_uhHost.IsOpen)
                         {
+                            m_blnReadPending = true;
                             m_fsStream.BeginRead(m_abytDataBuffer, 0, m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
                         }
                     }
                 }
-                else
+                else if (!m_blnReadPending)
                 {
-                    // Starts another read even when the device is open, so calling this while a
-                    // read is still pending would issue overlapping reads on one buffer.
+                    // Starts the next read only once the previous one has been handled, so reads
+                    // never overlap on one buffer.
+                    m_blnReadPending = true;
                     m_fsStream.BeginRead(m_abytDataBuffer, 0, m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
                 }
                 
@@ -157,6 +164,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
                 // The device is torn down on any read error, and only Watchdog can restart it.
                 CloseUsbDevice();
             }
+            m_blnReadPending = false;
         }
         #endregion
 

@@ -23,6 +23,8 @@ namespace Valtatia.PCSPrinterInterface.Classes
     	private FileStream m_fsStream = null;
 		private byte[] m_abytDataBuffer = new byte[1024];
         private StringBuilder m_sbData = new StringBuilder();
+        // True from BeginRead until OnRead has handled that read.
+        private volatile bool m_blnReadPending = false;
         
         public clsMonitorUSB_bk()
         {
@@ -34,6 +36,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
         			OpenUsbDevice(strUsb);
         			// Only one read is started here; later reads are started only by Watchdog, not
         			// by OnRead.
+        			this.m_blnReadPending = true;
         			m_fsStream.BeginRead(m_abytDataBuffer, 0, this.m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
         		}
         	}
@@ -73,6 +76,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
 				// Any read error closes the device; Watchdog then finds it closed and reopens it.
 				CloseUsbDevice();
         	}
+        	this.m_blnReadPending = false;
         }
         
         private void OpenUsbDevice(string strDeviceName)
@@ -200,7 +204,8 @@ namespace Valtatia.PCSPrinterInterface.Classes
         	try
         	{
 	        	// When the device is down it is released, then reopened after five seconds if a
-	        	// port is listed; when it is up, another read is started.
+	        	// port is listed; when it is up and the last read has been handled, the next read
+	        	// is started.
 	        	if(false == IsUsbDeviceOpen())
 	        	{
 	        		// Closes the stream and host but keeps the host object, so OpenUsbDevice
@@ -216,12 +221,14 @@ namespace Valtatia.PCSPrinterInterface.Classes
 						
 						if(true == this.m_uhHost.IsOpen)
 			            {
+		                	this.m_blnReadPending = true;
 		                	m_fsStream.BeginRead(m_abytDataBuffer, 0, this.m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
 						}			            
 	        		}
 	        	}
-	        	else
+	        	else if(false == this.m_blnReadPending)
 	        	{
+		        	this.m_blnReadPending = true;
 		        	m_fsStream.BeginRead(m_abytDataBuffer, 0, this.m_abytDataBuffer.Length, new AsyncCallback(OnRead), null);
 	        	}
         	}
