@@ -287,9 +287,9 @@ namespace Valtatia.PCSPrinterInterface
         private static void RefreshProductList()
         {
             m_blnProductListExisting = false;
-            if (File.Exists("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaProductList.txt"))
+            if (File.Exists(clsDeclaration.g_strProductListFilePath))
             {
-                using (StreamReader sr = new StreamReader("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaProductList.txt"))
+                using (StreamReader sr = new StreamReader(clsDeclaration.g_strProductListFilePath))
                 {
                     string strData3 = sr.ReadToEnd();
 
@@ -384,7 +384,7 @@ namespace Valtatia.PCSPrinterInterface
 
                 // The file is deleted even when it had too few fields. A malformed list is
                 // therefore not read again.
-                clsMethods.DeleteFile("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaProductList.txt");
+                clsMethods.DeleteFile(clsDeclaration.g_strProductListFilePath);
             }
             else
             {
@@ -530,9 +530,9 @@ namespace Valtatia.PCSPrinterInterface
             // An operator file, if present, replaces the whole Operators table. The scanned RFID
             // is matched while the file is read, and the file is deleted afterwards. Without a
             // file, the RFID is looked up in the database.
-            if (File.Exists("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaOperatorList.txt"))
+            if (File.Exists(clsDeclaration.g_strOperatorListFilePath))
             {
-                using (StreamReader sr = new StreamReader("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaOperatorList.txt"))
+                using (StreamReader sr = new StreamReader(clsDeclaration.g_strOperatorListFilePath))
                 {
                     string strOperators = sr.ReadToEnd();
                     // Records are split on CRLF only. A file with bare LF line endings reads as a
@@ -582,7 +582,7 @@ namespace Valtatia.PCSPrinterInterface
                     }
                 }
 
-                clsMethods.DeleteFile("/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaOperatorList.txt");
+                clsMethods.DeleteFile(clsDeclaration.g_strOperatorListFilePath);
             }
             else
             {
@@ -730,8 +730,8 @@ namespace Valtatia.PCSPrinterInterface
 
                         // Each transaction file gets a new GUID name, so a file never overwrites
                         // an earlier one. The directory is checked just before the write.
-                        string strFile      = "/home/user/apps/Valtatia/PCSPrinterInterface/Transactions/" + Guid.NewGuid() + ".txt";
-                        clsMethods.CheckDir("/home/user/apps/Valtatia/PCSPrinterInterface/Transactions/");
+                        string strFile      = clsDeclaration.g_strTransactionFolderPath + Guid.NewGuid() + ".txt";
+                        clsMethods.CheckDir(clsDeclaration.g_strTransactionFolderPath);
 
                         clsMethods.CreateCSVFile(strData, strFile, false);
 
@@ -933,7 +933,7 @@ namespace Valtatia.PCSPrinterInterface
             InsertLabelText(m_drawingLabel, horizontalF1V2, qrCodeHeight, text, fontName, 7, Drawing.Alignment.BottomMiddle);
             qrCodeHeight = qrCodeHeight - separatorHeight;
 
-            string strAusGrowthLogo = "/home/user/apps/Valtatia/PCSPrinterInterface/Aus_Growth_Logo.bmp";
+            string strAusGrowthLogo = clsDeclaration.g_strAppPath + "Aus_Growth_Logo.bmp";
             Drawing.Image image = new Drawing.Image(310, 10, strAusGrowthLogo);
             m_drawingLabel += image;
 
@@ -1374,8 +1374,8 @@ namespace Valtatia.PCSPrinterInterface
                 {
                     case FromAction.LoadData:
                         m_txtOperatorLine.Data = OPERATOR_UNKNOWN;
-                        clsMethods.CheckDir("/home/user/apps/Valtatia/PCSPrinterInterface/");
-                        m_AppSettings = clsSettings.LoadSettings("/home/user/apps/Valtatia/PCSPrinterInterface/AppSettings.xml");
+                        clsMethods.CheckDir(clsDeclaration.g_strAppPath);
+                        m_AppSettings = clsSettings.LoadSettings(clsDeclaration.g_strSettingFilePath);
                         clsDBMethods.CheckDatabases();
                         RefreshDateTime();
                         break;

@@ -3,17 +3,18 @@ using System.IO;
 using System.Data;
 using Intermec.Printer;
 using Mono.Data.Sqlite;
+using Valtatia.PCSPrinterInterface.Classes;
 
 namespace Valtatia.PCSPrinterInterface.Databases
 {
 	public class clsDBMethods
 	{ 
-		private static string m_strDBFilePath = "/home/user/apps/Valtatia/PCSPrinterInterface/ValtatiaDB.db";
+		private static string m_strDBFilePath = clsDeclaration.g_strDBFilePath;
 		/// <summary>
 		/// Every query opens its own connection from this string and closes it before returning, so
 		/// no connection is shared between calls.
 		/// </summary>
-		private static string m_strSQLConnection = "URI=file:" + m_strDBFilePath;
+		private static string m_strSQLConnection = clsDeclaration.g_strSQLConnection;
 		private const string m_strConstAppDBVersion = "PCSGraderIntDBVer";
 		
 		public static void CheckDatabases(){
