@@ -166,7 +166,6 @@ namespace Valtatia.PCSPrinterInterface
 
         static void m_keypad_KeyDown(object sender, Keypad.KeyEventArgs e)
         {
-            string str = "";
         }
 
         /// <summary>
@@ -820,12 +819,8 @@ namespace Valtatia.PCSPrinterInterface
             string fontName  = "Univers";
             string fontBrand = "Univers Bold";
             string fontBold  = "Univers Bold";
-            int fontSizeSmall = 10;
 
-
-            int heightQrCode = 460;
             int verticalV2 = 600;
-            int verticalV1 = 20;
             int horizontalM3 = 0;
             int horizontalM2 = 320;
             int headerHeight = 140;
@@ -834,7 +829,6 @@ namespace Valtatia.PCSPrinterInterface
             int horizontalF1V2 = 170;
             int horizontalF2V2 = 320;
             int qrCodeHeight = verticalV2;
-            int qrCodeWidth = verticalV1;
             int separatorHeight = 35;
 
             string text = "";
@@ -954,12 +948,8 @@ namespace Valtatia.PCSPrinterInterface
             string fontName  = "Univers";
             string fontBrand = "Univers Bold";
             string fontBold  = "Univers Bold";
-            int fontSizeSmall = 10;
 
-
-            int heightQrCode = 460;
             int verticalV2 = 600;
-            int verticalV1 = 20;
             int horizontalM3 = 0;
             int horizontalM2 = 320;
             int headerHeight = 140;
@@ -968,7 +958,6 @@ namespace Valtatia.PCSPrinterInterface
             int horizontalF1V2 = 170;
             int horizontalF2V2 = 320;
             int qrCodeHeight = verticalV2;
-            int qrCodeWidth = verticalV1;
             int separatorHeight = 35;
 
             string text = "";
@@ -1201,9 +1190,7 @@ namespace Valtatia.PCSPrinterInterface
             }
             catch (Exception exp)
             {
-                string strErrorMessage = exp.Message;
-                string str = "";
-                m_txtOtherLine1.Data = strErrorMessage;
+                m_txtOtherLine1.Data = exp.Message;
             }
         }
 
@@ -1218,7 +1205,7 @@ namespace Valtatia.PCSPrinterInterface
             {
                 // Line breaks and all other control characters are removed, so the stored RFID can
                 // be compared with the operator list text.
-                string strAlvitec = strData.ToString().Replace("\n", "").Replace("\r", "");
+                string strAlvitec = strData.Replace("\n", "").Replace("\r", "");
                 strAlvitec = Regex.Replace(strAlvitec, @"[\u0000-\u001F]", string.Empty);
 
                 if (strAlvitec.Contains(LEFT_KEYPAD))

@@ -113,7 +113,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 CloseCOMDevice();
             }

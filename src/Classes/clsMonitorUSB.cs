@@ -159,7 +159,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The device is torn down on any read error, and only Watchdog can restart it.
                 CloseUsbDevice();
@@ -192,10 +192,9 @@ namespace Valtatia.PCSPrinterInterface.Classes
                 Thread.Sleep(1000);
                 m_fsStream = m_uhHost.GetStream();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Open errors are swallowed, so m_fsStream may stay null afterwards.
-                string strError = ex.Message;
             }
         }
         #endregion
@@ -213,9 +212,8 @@ namespace Valtatia.PCSPrinterInterface.Classes
                     m_fsStream.Flush();
                     m_fsStream.Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string strError = ex.Message;
                 }
                 try
                 {

@@ -95,7 +95,7 @@ namespace Valtatia.PCSPrinterInterface.Classes
 				
 				this.m_fsStream = this.m_uhHost.GetStream();
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
 			}
         }
@@ -109,9 +109,8 @@ namespace Valtatia.PCSPrinterInterface.Classes
 					this.m_fsStream.Flush();
 					this.m_fsStream.Close();
 				}
-				catch(Exception ex1)
+				catch(Exception)
 				{
-					string strErr = ex1.Message;
 				}
 				
 				try
