@@ -290,9 +290,9 @@ namespace Valtatia.PCSPrinterInterface
             {
                 using (StreamReader sr = new StreamReader(clsDeclaration.g_strProductListFilePath))
                 {
-                    string strData3 = sr.ReadToEnd();
+                    string strProducts = sr.ReadToEnd();
 
-                    string[] strDataArray = strData3.Split('|');
+                    string[] strDataArray = strProducts.Split('|');
                     // The indices are read straight through up to index 31, so a record is taken
                     // only when it has all 32 fields.
                     if (strDataArray.Length >= 32)
@@ -1074,30 +1074,29 @@ namespace Valtatia.PCSPrinterInterface
         }
 
         /// <summary>
-        /// Adds one unrotated text item to the given drawing. The drawing parameter hides the
-        /// static field of the same name, so only the drawing passed in is changed.
+        /// Adds one unrotated text item to the given drawing.
         /// </summary>
-        private static void InsertLabelText(Drawing m_drawingLabel, int intX, int intY, string strData, string strFontName= "Swiss 721 BT", int intFontSize = 7, Drawing.Alignment txtAlignment= Drawing.Alignment.BottomMiddle)
+        private static void InsertLabelText(Drawing drawingLabel, int intX, int intY, string strData, string strFontName= "Swiss 721 BT", int intFontSize = 7, Drawing.Alignment txtAlignment= Drawing.Alignment.BottomMiddle)
         {
-            Drawing.Text hearderSide2 = new Drawing.Text(intX,
+            Drawing.Text labelText = new Drawing.Text(intX,
                                         intY,
                                         strFontName);
-            hearderSide2.Direction = Drawing.Rotation.Rotate0;
-            hearderSide2.CharacterEncoding = CharacterEncoding.Windows_1252;
-            hearderSide2.Alignment = txtAlignment;
-            hearderSide2.Height = intFontSize;
-            hearderSide2.Slant = 0;
-            hearderSide2.Data = strData;
+            labelText.Direction = Drawing.Rotation.Rotate0;
+            labelText.CharacterEncoding = CharacterEncoding.Windows_1252;
+            labelText.Alignment = txtAlignment;
+            labelText.Height = intFontSize;
+            labelText.Slant = 0;
+            labelText.Data = strData;
 
-            m_drawingLabel += hearderSide2;
+            drawingLabel += labelText;
 
         }
 
-        private static void ExportXml(Drawing m_drawingLabel, string filename)
+        private static void ExportXml(Drawing drawingLabel, string filename)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<Drawing.Base>));
             TextWriter writer = new StreamWriter(filename);
-            serializer.Serialize(writer, m_drawingLabel.DrawingObjects);
+            serializer.Serialize(writer, drawingLabel.DrawingObjects);
             writer.Close();
         }
 
@@ -1105,13 +1104,13 @@ namespace Valtatia.PCSPrinterInterface
         /// DTD processing is prohibited and no resolver is set, so a layout file cannot pull in
         /// external entities while it is being read.
         /// </summary>
-        private static void ImportXml(Drawing m_drawingLabel, string filename)
+        private static void ImportXml(Drawing drawingLabel, string filename)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(List<Drawing.Base>));
             TextReader reader = new StreamReader(filename);
             System.Xml.XmlReaderSettings xmlSettings = new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null };
             System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(reader, xmlSettings);
-            m_drawingLabel.DrawingObjects = (List<Drawing.Base>)serializer.Deserialize(xmlReader);
+            drawingLabel.DrawingObjects = (List<Drawing.Base>)serializer.Deserialize(xmlReader);
             reader.Close();
             reader.Dispose();
         }

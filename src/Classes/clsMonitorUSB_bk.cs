@@ -181,15 +181,15 @@ namespace Valtatia.PCSPrinterInterface.Classes
         }
         private string GetUsbDeviceName()
         {
-			string[] aArray = Intermec.Printer.Communication.USBHost.GetPortNames();
+			string[] astrPortNames = Intermec.Printer.Communication.USBHost.GetPortNames();
 			
-			if(null == aArray || 1 > aArray.Length)
+			if(null == astrPortNames || 1 > astrPortNames.Length)
 			{
 				return null;
 			}
 			else
 			{
-				return aArray[0];
+				return astrPortNames[0];
 			}
         }
         
@@ -211,12 +211,12 @@ namespace Valtatia.PCSPrinterInterface.Classes
 	        		// reopens the same one.
 	        		DisableUsbDevice();
 
-	        		string strFile = GetUsbDeviceName();
-	        		if(null != strFile)
+	        		string strUsb = GetUsbDeviceName();
+	        		if(null != strUsb)
 	        		{
 						Thread.Sleep(5000);
 						    	
-		        		OpenUsbDevice(strFile);
+		        		OpenUsbDevice(strUsb);
 						
 						if(true == this.m_uhHost.IsOpen)
 			            {
